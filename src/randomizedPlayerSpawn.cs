@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class randomizedPlayerSpawn : MonoBehaviour {
+	public GameObject[] randomChar; 
+	
+	//random character spawn for the main menu
+	//use main menu selection for the intended way to play
+	void Start () {
+		int randomNum = Mathf.FloorToInt(Random.Range(0f,3f));
+		
+		Instantiate(randomChar[randomNum]);
+		// The spawner removes itself after one spawn.
+		Destroy(this.gameObject);
+	}
+}
