@@ -107,7 +107,7 @@ public static class Game
                     Frames(1);
                     break;
                 case "axis":
-                    Input.SetAxis(w[1], float.Parse(w[2]));
+                    Input.SetAxis(string.Join(" ", w[1..^1]), float.Parse(w[^1]));
                     break;
                 case "wait":
                     Frames(Mathf.RoundToInt(float.Parse(w[1]) / Step));
@@ -142,7 +142,7 @@ public static class Game
                 if (enemy.isPlayer) continue;
                 Vector3 d = enemy.transform.position - player.transform.position;
                 float bearing = Mathf.Repeat(Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg - facing + 180f, 360f) - 180f;
-                s.Append($"enemy {enemy.gameObject.name} {d.magnitude:0.0} away, bearing {bearing:0}, health {enemy.settings.Health:0.#}\n");
+                s.Append($"enemy {enemy.gameObject.name} {d.magnitude:0.0} away, bearing {bearing:0}, health {enemy.GetComponent<combatSettings>().Health:0.#}\n");
             }
         }
         Camera cam = Camera.main;

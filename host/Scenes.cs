@@ -206,8 +206,6 @@ static class Scenes
         {
             UIGeneratorData = generatorLabel,
             UILoadInfo = loadInfo,
-            levelWidth = 32,
-            levelDepth = 32,
             heightPrefabSpawn = new System.Collections.Generic.List<GameObject>(blocks),
             overrideDayNightCycle = indoor
         });

@@ -88,8 +88,8 @@ namespace UnityEngine
             time += deltaTime;
             Time.deltaTime = deltaTime;
             Time.timeSinceLevelLoad += deltaTime;
-            Triggers();
             MonoBehaviour[] now = behaviours.ToArray();
+            Triggers();
             foreach (MonoBehaviour b in now)
                 if (Live(b) && !b.started) { b.started = true; Call(b, "Start"); }
             foreach (MonoBehaviour b in now)
