@@ -35,8 +35,10 @@ public class MainMenuSelection : MonoBehaviour {
 		UIEventListener.Get(buttonRight).onClick += setButtonRight;
 		UIEventListener.Get(buttonLeft).onClick += setButtonLeft;
 		
-		// Clears input still held from the previous scene.
+		// Clears input still held from the previous scene, and its level flag: no level is
+		// generated while the menu shows.
 		Input.ResetInputAxes();
+		generateTerrain.hasGeneratedLevel = false;
 	}
 	
 	void Update () {

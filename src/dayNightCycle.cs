@@ -31,6 +31,7 @@ public class dayNightCycle : MonoBehaviour
 		// Only the first instance is kept, and later copies are destroyed.
 		if (dayNightScript) {
 			Destroy(gameObject);
+			return;
 		}
 		dayNightScript = gameObject.GetComponent<dayNightCycle>();
 	}
