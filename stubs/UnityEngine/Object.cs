@@ -170,7 +170,7 @@ namespace UnityEngine
             set => localRotation = parent == null ? value : Quaternion.Inverse(parent.rotation) * value;
         }
 
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
+        public Vector3 eulerAngles => rotation.eulerAngles;
         public Vector3 forward => rotation * Vector3.forward;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];

@@ -55,8 +55,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Collider collider;
-        public Vector3 point;
-        public float distance;
     }
 
     public struct LayerMask
@@ -100,7 +98,7 @@ namespace UnityEngine
                 }
                 if (inside || enter > leave || enter >= best) continue;
                 best = enter;
-                hitInfo = new RaycastHit { collider = c, point = start + d * enter, distance = d.magnitude * enter };
+                hitInfo = new RaycastHit { collider = c };
             }
             return best <= 1f;
         }
