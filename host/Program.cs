@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
@@ -136,7 +137,8 @@ public static class Game
         {
             combatSettings st = player.settings;
             float facing = player.transform.eulerAngles.y;
-            s.Append($"player {player.gameObject.name} at {player.transform.position} facing {facing:0} health {st.Health:0.#}/{st.curMaxHealth:0.#} level {st.Level}\n");
+            string walking = player.GetComponent<Animator>().GetBool("Movement") ? ", walking" : "";
+            s.Append($"player {player.gameObject.name} at {player.transform.position} facing {facing:0}{walking} health {st.Health:0.#}/{st.curMaxHealth:0.#} level {st.Level} experience {st.experience:0.#}\n");
             foreach (AI enemy in Engine.All<AI>())
             {
                 if (enemy.isPlayer) continue;
@@ -150,11 +152,13 @@ public static class Game
         {
             Vector3 e = cam.transform.eulerAngles;
             Transform target = cam.GetComponent<MouseOrbit>().target;
-            s.Append($"camera at {cam.transform.position} pitch {e.x:0} yaw {e.y:0} orbiting {(target ? target.gameObject.name : "nothing")}\n");
+            string orbited = !target ? "nothing" : target.parent ? target.parent.gameObject.name + "/" + target.gameObject.name : target.gameObject.name;
+            s.Append($"camera at {cam.transform.position} pitch {e.x:0} yaw {e.y:0} orbiting {orbited}\n");
         }
         dayNightCycle sun = dayNightCycle.dayNightScript;
         if (sun)
-            s.Append($"sun {sun.dayPhases}{(sun.sunLight.gameObject.activeSelf ? "" : " (off)")} colour {sun.sunLight.color} intensity {sun.sunLight.intensity:0.00}, fog {(RenderSettings.fog ? RenderSettings.fogEndDistance.ToString("0.0") : "off")}\n");
+            s.Append($"sun {sun.dayPhases}{(sun.sunLight.gameObject.activeSelf ? "" : " (off)")} colour {sun.sunLight.color} intensity {sun.sunLight.intensity:0.00}, " +
+                $"skybox {sun.SkyboxUpdate.GetColor("_Tint")}, fog {RenderSettings.fogMode} {RenderSettings.fogStartDistance:0}-{RenderSettings.fogEndDistance:0.0}\n");
         if (MusicManager.audioManager)
         {
             GameObject[] songs = MusicManager.audioManager.GetComponent<MusicManager>().songs;
@@ -164,6 +168,29 @@ public static class Game
                 if (song.isPlaying) s.Append($"song {i} playing at volume {song.volume:0.00}\n");
             }
         }
-        return s.ToString().TrimEnd();
+        var objects = new List<string>();
+        foreach (Transform t in Engine.All<Transform>())
+            if (!t.parent && t.gameObject.activeInHierarchy && !t.GetComponent<AI>()) objects.Add(Describe(t));
+        s.Append("objects: " + string.Join(", ", objects) + "\n");
+        s.Append("saved levels:" + string.Concat(new[] { "Forest", "Cave" }.Where(l => PlayerPrefs.GetInt(l + "_generated") == 1).Select(l => " " + l)));
+        return s.ToString();
+    }
+
+    /// <summary>A root object's name, with its merged chunks, its light and particles, or its one or two parts.</summary>
+    static string Describe(Transform t)
+    {
+        var parts = new List<Transform>();
+        for (int i = 0; i < t.childCount; i++) parts.Add(t.GetChild(i));
+        if (parts.Count > 0 && parts[0].gameObject.name.EndsWith("Chunk"))
+        {
+            MeshRenderer r = parts[0].GetComponent<MeshRenderer>();
+            return $"{t.gameObject.name} [{parts.Count} chunks on layer {parts[0].gameObject.layer}, {parts.Sum(c => c.GetComponent<MeshFilter>().sharedMesh.vertices.Length)} vertices, " +
+                $"{parts.Count(c => c.GetComponent<MeshCollider>())} colliders, shadows {(r.castShadows ? "cast" : "not cast")} and {(r.receiveShadows ? "received" : "not received")}]";
+        }
+        var notes = new List<string>();
+        if (t.gameObject.light) notes.Add("light");
+        if (t.gameObject.particleSystem) notes.Add("particles");
+        if (parts.Count <= 2) notes.AddRange(parts.Select(c => c.gameObject.name));
+        return t.gameObject.name + (notes.Count > 0 ? " [" + string.Join(", ", notes) + "]" : "");
     }
 }
