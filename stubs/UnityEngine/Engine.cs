@@ -61,11 +61,16 @@ namespace UnityEngine
             Call(b, "Awake");
         }
 
+        static void AwakeOwn(GameObject go)
+        {
+            foreach (Component c in go.components.ToArray())
+                if (c is MonoBehaviour b) Awake(b);
+        }
+
         internal static void AwakeTree(GameObject go)
         {
             if (holdAwake || go.asset || !go.activeInHierarchy) return;
-            foreach (Component c in go.components.ToArray())
-                if (c is MonoBehaviour b) Awake(b);
+            AwakeOwn(go);
             foreach (Transform child in go.transform.children.ToArray()) AwakeTree(child.gameObject);
         }
 
@@ -134,8 +139,9 @@ namespace UnityEngine
 
         static void Destroys()
         {
-            foreach (var d in doomed.ToArray())
-                if (d.Value <= time) { doomed.Remove(d); DestroyNow(d.Key); }
+            List<KeyValuePair<Object, float>> due = doomed.FindAll(d => d.Value <= time);
+            doomed.RemoveAll(d => d.Value <= time);
+            foreach (var d in due) DestroyNow(d.Key);
             objects.RemoveAll(o => o.destroyed);
             behaviours.RemoveAll(b => b.destroyed);
             colliders.RemoveAll(c => c.destroyed);
@@ -184,8 +190,7 @@ namespace UnityEngine
             finally { holdAwake = false; }
             GameObject[] made = objects.GetRange(first, objects.Count - first).ToArray();
             foreach (GameObject go in made)
-                foreach (Component c in go.components.ToArray())
-                    if (c is MonoBehaviour b && go.activeInHierarchy) Awake(b);
+                if (go.activeInHierarchy) AwakeOwn(go);
             Destroys();
             Time.timeSinceLevelLoad = 0f;
             Application.isLoadingLevel = false;
@@ -252,12 +257,14 @@ namespace UnityEngine
         static void Triggers()
         {
             var now = new HashSet<(Collider, Collider)>();
-            foreach (Collider t in colliders.ToArray())
+            List<Collider> live = colliders.FindAll(c => !c.destroyed && c.gameObject.activeInHierarchy);
+            List<Collider> controllers = live.FindAll(c => c is CharacterController);
+            foreach (Collider t in live)
             {
-                if (!t.isTrigger || t.destroyed || !t.gameObject.activeInHierarchy || !t.Box(out Vector3 tMin, out Vector3 tMax)) continue;
-                foreach (Collider c in colliders.ToArray())
+                if (!t.isTrigger || !t.Box(out Vector3 tMin, out Vector3 tMax)) continue;
+                foreach (Collider c in controllers)
                 {
-                    if (!(c is CharacterController) || c.destroyed || !c.gameObject.activeInHierarchy || !c.Box(out Vector3 cMin, out Vector3 cMax)) continue;
+                    if (!c.Box(out Vector3 cMin, out Vector3 cMax)) continue;
                     if (tMin.x > cMax.x || cMin.x > tMax.x || tMin.y > cMax.y || cMin.y > tMax.y || tMin.z > cMax.z || cMin.z > tMax.z) continue;
                     now.Add((t, c));
                     bool enter = !touching.Contains((t, c));

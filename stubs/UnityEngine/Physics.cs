@@ -82,10 +82,7 @@ namespace UnityEngine
                 bool inside = true;
                 for (int axis = 0; axis < 3 && enter <= leave; axis++)
                 {
-                    float s = axis == 0 ? start.x : axis == 1 ? start.y : start.z;
-                    float v = axis == 0 ? d.x : axis == 1 ? d.y : d.z;
-                    float lo = axis == 0 ? min.x : axis == 1 ? min.y : min.z;
-                    float hi = axis == 0 ? max.x : axis == 1 ? max.y : max.z;
+                    float s = start[axis], v = d[axis], lo = min[axis], hi = max[axis];
                     inside &= s >= lo && s <= hi;
                     if (System.Math.Abs(v) < 1e-9f)
                     {
