@@ -163,41 +163,32 @@ static class Scenes
         });
     }
 
-    static UILabel Panel(GameObject ui, string panelName, string labelName, string text = "")
+    static GameObject Panel(GameObject ui, string panelName, string labelName, out UILabel label, string text = "")
     {
         GameObject panel = Make(panelName, ui, Vector3.zero);
-        var label = new UILabel { text = text };
+        label = new UILabel { text = text };
         Make(labelName, panel, Vector3.zero, label);
         panel.SetActive(false);
-        return label;
+        return panel;
     }
 
     static void Level(bool indoor)
     {
         Common(20);
         GameObject ui = Make("UI", null, Vector3.zero);
-        var ux = new UISettings
-        {
-            timerLabel = Panel(ui, "CombatPanel", "TimerLabel"),
-            dialogLabel = Panel(ui, "DialogPanel", "DialogLabel"),
-            inventoryLabel = Panel(ui, "InventoryPanel", "InventoryLabel"),
-            statsLabel = Panel(ui, "StatsPanel", "StatsLabel"),
-            spellLabel = Panel(ui, "SpellPanel", "SpellLabel"),
-        };
-        GameObject PanelOf(UILabel label) => label.transform.parent.gameObject;
+        var ux = new UISettings();
+        ux.combatUI = Panel(ui, "CombatPanel", "TimerLabel", out ux.timerLabel);
+        ux.dialogUI = Panel(ui, "DialogPanel", "DialogLabel", out ux.dialogLabel);
+        ux.inventoryUI = Panel(ui, "InventoryPanel", "InventoryLabel", out ux.inventoryLabel);
+        ux.statsUI = Panel(ui, "StatsPanel", "StatsLabel", out ux.statsLabel);
+        ux.spellUI = Panel(ui, "SpellPanel", "SpellLabel", out ux.spellLabel);
         ux.inventoryLabelStats = new UILabel();
-        Make("InventoryStats", PanelOf(ux.inventoryLabel), Vector3.zero, ux.inventoryLabelStats);
-        UILabel gameOver = Panel(ui, "GameOverPanel", "GameOverLabel", "You died. Play again? Y / N");
-        ux.gameOverUI = PanelOf(gameOver);
+        Make("InventoryStats", ux.inventoryUI, Vector3.zero, ux.inventoryLabelStats);
+        ux.gameOverUI = Panel(ui, "GameOverPanel", "GameOverLabel", out _, "You died. Play again? Y / N");
         ux.gameOverYes = Make("Yes", ux.gameOverUI, Vector3.zero);
         ux.gameOverNo = Make("No", ux.gameOverUI, Vector3.zero);
-        ux.lootUI = PanelOf(Panel(ui, "LootPanel", "LootLabel", "Loot found!"));
-        ux.levelUI = PanelOf(Panel(ui, "LevelPanel", "LevelLabel", "Level up!"));
-        ux.combatUI = PanelOf(ux.timerLabel);
-        ux.dialogUI = PanelOf(ux.dialogLabel);
-        ux.inventoryUI = PanelOf(ux.inventoryLabel);
-        ux.statsUI = PanelOf(ux.statsLabel);
-        ux.spellUI = PanelOf(ux.spellLabel);
+        ux.lootUI = Panel(ui, "LootPanel", "LootLabel", out _, "Loot found!");
+        ux.levelUI = Panel(ui, "LevelPanel", "LevelLabel", out _, "Level up!");
         ui.Attach(ux);
 
         GameObject loadInfo = Make("LoadInfo", ui, Vector3.zero, new TweenPosition { enabled = false });
