@@ -66,11 +66,9 @@ public class JobTests
         Assert.True(File.Exists(Path.Combine(data, "Forest")));
 
         // Travel to the level again through the trigger on the right: the saved curves come back.
-        generateTerrain first = generateTerrain.terrainScript;
-        Do("axis Horizontal 1");
-        Until(() => Player.transform.position.x > 11.5f);
-        Do("axis Horizontal 0", "press Space");
-        Until(() => !ReferenceEquals(generateTerrain.terrainScript, first) && generateTerrain.hasGeneratedLevel);
+        generateTerrain first = IntoTravelTrigger();
+        Do("press Space");
+        UntilReloaded(first);
         Assert.Equal(first.depthCurves.animCurvesDepth.SelectMany(c => c.keys), generateTerrain.terrainScript.depthCurves.animCurvesDepth.SelectMany(c => c.keys));
     }
 
@@ -284,12 +282,10 @@ public class JobTests
     {
         NewGame();
         // Space inside the travel trigger spawns its event, one at a time: the level loads again.
-        Do("axis Horizontal 1");
-        Until(() => Player.transform.position.x > 11.5f);
-        generateTerrain level = generateTerrain.terrainScript;
-        Do("axis Horizontal 0", "press Space", "press Space");
+        generateTerrain level = IntoTravelTrigger();
+        Do("press Space", "press Space");
         Assert.Single(Engine.All<levelLoadScript>());
-        Until(() => !ReferenceEquals(generateTerrain.terrainScript, level) && generateTerrain.hasGeneratedLevel && Player.charMove.hasNewLocation);
+        UntilReloaded(level);
 
         // Walking into the once-only trigger ahead spawns the dialog, and the trigger is gone.
         GameObject once = GameObject.Find("Dialog Trigger");

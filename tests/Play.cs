@@ -52,6 +52,19 @@ static class Play
     public static AI Turn => combatManager.combatEnemies.FirstOrDefault(a => a.combatTurn);
     public static string Label(string name) => GameObject.Find(name)?.GetComponent<UILabel>().text;
 
+    /// <summary>Walks from the start into the travel trigger on the right; returns the level's generator.</summary>
+    public static generateTerrain IntoTravelTrigger()
+    {
+        Do("axis Horizontal 1");
+        Until(() => Player.transform.position.x > 11.5f);
+        Do("axis Horizontal 0");
+        return generateTerrain.terrainScript;
+    }
+
+    /// <summary>Runs frames until the level has loaded again and placed the player on its terrain.</summary>
+    public static void UntilReloaded(generateTerrain before) =>
+        Until(() => !ReferenceEquals(generateTerrain.terrainScript, before) && generateTerrain.hasGeneratedLevel && Player.charMove.hasNewLocation);
+
     /// <summary>Holds the axes so the player walks (push 1) or, in combat, just turns (a tiny push) toward a point.</summary>
     public static void Toward(Vector3 at, float push)
     {

@@ -100,11 +100,9 @@ public class RuleTests
     {
         NewGame();
         dayNightCycle first = dayNightCycle.dayNightScript;
-        Do("axis Horizontal 1");
-        Until(() => Player.transform.position.x > 11.5f);
-        generateTerrain level = generateTerrain.terrainScript;
-        Do("axis Horizontal 0", "press Space");
-        Until(() => !ReferenceEquals(generateTerrain.terrainScript, level) && generateTerrain.hasGeneratedLevel);
+        generateTerrain level = IntoTravelTrigger();
+        Do("press Space");
+        UntilReloaded(level);
         Assert.Equal(first, Engine.All<dayNightCycle>().Single());
         Assert.Equal(first, dayNightCycle.dayNightScript);
     }
