@@ -46,8 +46,7 @@ public static class Game
             else throw new ArgumentException("unknown option " + args[i]);
         }
         Directory.CreateDirectory(data);
-        // The scripts join this path and a level name with no separator, so it ends in one.
-        Application.persistentDataPath = Path.GetFullPath(data) + Path.DirectorySeparatorChar;
+        Application.persistentDataPath = Path.GetFullPath(data);
         Scenes.Register(scene);
         Application.LoadLevel(scene);
         Frames(2);

@@ -21,7 +21,7 @@ public class terrainCurves {
 	/// generating fresh curves next time.
 	/// </summary>
 	public void Save() {
-		string path = Application.persistentDataPath + Application.loadedLevelName;
+		string path = Path.Combine(Application.persistentDataPath, Application.loadedLevelName);
 			
 		XmlSerializer serializer = new XmlSerializer(typeof(terrainCurves));	
 		using (FileStream stream = new FileStream(path, FileMode.Create)) {
@@ -38,7 +38,7 @@ public class terrainCurves {
 	/// FileMode.Open throws if the file is absent.
 	/// </summary>
 	public terrainCurves Load() {
-		string path = Application.persistentDataPath + Application.loadedLevelName;
+		string path = Path.Combine(Application.persistentDataPath, Application.loadedLevelName);
 		XmlSerializer serializer = new XmlSerializer(typeof(terrainCurves));
 		
 		using (FileStream stream = new FileStream(path, FileMode.Open)) {
@@ -178,10 +178,11 @@ public class generateTerrain : MonoBehaviour {
 				mfs.Add(Obj.GetComponent<MeshFilter>());
 				
 				// Children are detached so they survive destroying tempLevel. newTerrainChunk
-				// re-parents them under the chunk built next.
+				// re-parents them under the chunk built next. Each detach shifts the rest down, so the
+				// first child is taken every time.
 				int totalObjChildCount = Obj.transform.childCount;
 				for (int c = 0; c < totalObjChildCount; c++) {
-					Transform child = Obj.transform.GetChild(c);
+					Transform child = Obj.transform.GetChild(0);
 					childrenFromBlocks.Add(child);
 					child.parent = null;
 					child.gameObject.isStatic = true;

@@ -65,11 +65,18 @@ public class JobTests
         Assert.Equal(64 * 64 * 8, chunks.Where(c => c.gameObject.name == "TerrainChunk").Sum(c => c.sharedMesh.vertices.Length));
         Assert.True(File.Exists(Path.Combine(data, "Forest")));
 
-        // Travel to the level again through the trigger on the right: the saved curves come back.
+        // Meadow blocks now carry two placers each. Travel to the level again through the trigger on
+        // the right: the saved curves come back, and every block's two children reach the chunks.
+        GameObject meadow = generateTerrain.terrainScript.heightPrefabSpawn[2];
+        int placers = Engine.All<randomObjectBlockPlacement>().Count();
+        Engine.makingAssets = true;
+        new GameObject("Placer").Attach(new randomObjectBlockPlacement { randomObjectPlacement = meadow.GetComponentInChildren<randomObjectBlockPlacement>().randomObjectPlacement }).transform.parent = meadow.transform;
+        Engine.makingAssets = false;
         generateTerrain first = IntoTravelTrigger();
         Do("press Space");
         UntilReloaded(first);
         Assert.Equal(first.depthCurves.animCurvesDepth.SelectMany(c => c.keys), generateTerrain.terrainScript.depthCurves.animCurvesDepth.SelectMany(c => c.keys));
+        Assert.Equal(2 * placers, Engine.All<randomObjectBlockPlacement>().Count(p => p.transform.parent.gameObject.name == "TerrainChunk"));
     }
 
     [Fact]
