@@ -638,7 +638,7 @@ public class AI : MonoBehaviour {
         Destroy(particle, partSys.duration + partSys.startLifetime);
         if (attack == 1) {
             playerAI.settings.Health -= attackDamage(settings.Level, settings.Attack + settings.AttackBonus, playerAI.settings.Defense + playerAI.settings.DefenseBonus);
-        } else if (attack == 2) {
+        } else if (attack >= 2) {
             float MagicDamage = 1.0f;
             if (particle)
             {
@@ -703,8 +703,6 @@ public class AI : MonoBehaviour {
                     //Perform spell attack
                         
                         settings.selectedSpell = UnityEngine.Random.Range(1f, (float)settings.combatFX.Length) + 1;
-                        // doAttack applies spell damage only when attack is exactly 2, so floors
-                        // above 2 show their effect but deal no damage.
                         StartCoroutine(doAttack(Mathf.FloorToInt(settings.selectedSpell), settings.spellDelay, "Spell"));
                         settings.attackType = -1;
                 }

@@ -200,6 +200,13 @@ public class JobTests
         Until(() => hit.settings.Health < 10f, 3.1f);
         Assert.Equal(2f, hit.settings.Health);
         Assert.Contains(Engine.All<ParticleSystem>(), p => p.gameObject.name == "Frost(Clone)");
+
+        // An enemy with three effects, on a long turn: a spell that rolls the third hurts too.
+        GameObject[] fx = next.settings.combatFX;
+        next.settings.combatFX = new[] { fx[0], fx[1], fx[1] };
+        next.combatTimer = 60f;
+        Until(() => next.settings.attackType == -1 && next.settings.selectedSpell >= 3f && (health = Player.settings.Health) > 0f, 120f);
+        Until(() => Player.settings.Health < health, 3.1f);
     }
 
     [Fact]
