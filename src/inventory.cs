@@ -104,9 +104,9 @@ public class inventory : MonoBehaviour {
 				itm.amount -= 1;
 			}
 			else {
-				// Removes the first entry with a matching itemID.
+				// Removes the used entry itself; unique items may share its itemID.
 				for (int i = 0; i < myInventory.Count; i++) {
-					if (myInventory[i].itemID == itm.itemID) {
+					if (myInventory[i] == itm) {
 						myInventory.RemoveAt(i);
 						Destroy(itm.gameObject);
 						return true;					

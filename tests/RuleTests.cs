@@ -34,6 +34,15 @@ public class RuleTests
         Assert.Empty(bag.combatInventory());
         bag.AddItem(potion);
 
+        // Unique potions share the stack's ID: using the later one removes just that one.
+        potion.GetComponent<Item>().uniqueItem = true;
+        bag.AddItem(potion);
+        bag.AddItem(potion);
+        Item kept = bag.myInventory[^2];
+        Assert.True(bag.UseItem(bag.myInventory[^1], Player));
+        Do("wait 0.1");
+        Assert.Equal(kept, bag.myInventory[^1]);
+
         // In combat the inventory holds only combat items, opens only on the player's turn and hides the spells.
         Until(() => Turn != null && Turn != Player, 120f);
         Assert.DoesNotContain("InventoryLabel", Do("press Tab"));
