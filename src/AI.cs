@@ -157,10 +157,10 @@ public class AI : MonoBehaviour {
     /// The state marker is removed two seconds after it spawns unless a newer one replaced it
     /// first.
     /// </summary>
-    IEnumerator alertUpdate() {
+    IEnumerator alertUpdate(GameObject marker) {
         yield return new WaitForSeconds(2.0f);
-        if (alert) {
-            Destroy(alert);
+        if (marker) {
+            Destroy(marker);
         }
     }
 
@@ -172,7 +172,7 @@ public class AI : MonoBehaviour {
         // character.
         alert = (GameObject)Instantiate(state, new Vector3(movementTransform.position.x, movementTransform.position.y + alertHeight, movementTransform.position.z), movementTransform.rotation);
         alert.transform.parent = movementTransform;
-        StartCoroutine(alertUpdate());
+        StartCoroutine(alertUpdate(alert));
     }
 
     //States
@@ -772,7 +772,7 @@ public class AI : MonoBehaviour {
     void IdleBehaviour() {
         // The ray goes one unit toward the target at half height; a hit on the layer mask stops
         // the wander by making the current spot the target.
-        if (Physics.Linecast(movementTransform.position + new Vector3(0, .5f, 0), movementTransform.position + ((new Vector3(MoveToPos.x, movementTransform.position.y, MoveToPos.z) - movementTransform.position).normalized) + new Vector3(0, movementTransform.position.y + .5f, 0), -769)) {
+        if (Physics.Linecast(movementTransform.position + new Vector3(0, .5f, 0), movementTransform.position + ((new Vector3(MoveToPos.x, movementTransform.position.y, MoveToPos.z) - movementTransform.position).normalized) + new Vector3(0, .5f, 0), -769)) {
             MoveToPos = movementTransform.position; //Grounds the ai when it hits elevation
         }
         //Perform Wait...
@@ -813,6 +813,8 @@ public class AI : MonoBehaviour {
     }
 
     void OnDrawGizmos() {
+        // The editor draws gizmos before Start has cached the transform.
+        movementTransform = transform;
         if (isPlayer) {
             return;
         }

@@ -19,8 +19,10 @@ public class MusicManager : MonoBehaviour{
 	}
 	
 	void Start () {
-		// Only one manager survives scene loads. Later copies destroy themselves.
+		// Only one manager survives scene loads. Later copies destroy themselves and skip Update,
+		// which still runs until the destroy lands.
 		if (audioManager) {
+			this.enabled = false;
 			Destroy(this.gameObject);
 			return;
 		}
@@ -53,8 +55,8 @@ public class MusicManager : MonoBehaviour{
 				continue;
 			}
 			
-			// Playback starts only when the target is exactly 1.
-			if (music[i].volume <= 0.005f && audioVolume[i] == 1.0f) {
+			// Playback starts for any target above silence.
+			if (music[i].volume <= 0.005f && audioVolume[i] > 0.0f) {
 				if (!music[i].isPlaying) {
 					music[i].Play();
 				}

@@ -73,9 +73,9 @@ public class combatSettings : MonoBehaviour
 		// startCombatTimer keeps the base turn length so level bonuses are added to it and never
 		// compound.
 		startCombatTimer = ai.combatTimer;
-		ai.combatTimer = startCombatTimer + Mathf.FloorToInt(Level/10f);
 		// Evaluate the randomised level of the character
 		Level = Mathf.FloorToInt(UnityEngine.Random.Range(randomLevelRange.x, randomLevelRange.y));
+		ai.combatTimer = startCombatTimer + Mathf.FloorToInt(Level/10f);
 		// Set the multipliers of enemies and player level ups - these are special as they begin as a straight line.
 		AttackMultiplier = new AnimationCurve(new Keyframe(0, 1), new Keyframe(maxLevel, maxAttack*UnityEngine.Random.Range(randomizeFactor.x, randomizeFactor.y)));
 		DefenseMultiplier = new AnimationCurve(new Keyframe(0, 1), new Keyframe(maxLevel, maxDefense*UnityEngine.Random.Range(randomizeFactor.x, randomizeFactor.y)));

@@ -19,7 +19,7 @@ public class randomObjectBlockPlacement : MonoBehaviour {
 		if (randObj) {
 			GameObject newObj;
 			//create a new object and place it at the current random object placer object
-			newObj = (GameObject) Instantiate(randObj, new Vector3(transform.position.x, transform.position.y+0.5f, transform.position.z), Quaternion.Euler(new Vector3(0,Random.Range(0f, 4f)*90,0)));
+			newObj = (GameObject) Instantiate(randObj, new Vector3(transform.position.x, transform.position.y+0.5f, transform.position.z), Quaternion.Euler(new Vector3(0,Mathf.Floor(Random.Range(0f, 4f))*90,0)));
 			//add the object to the static combined mesh
 			randomObjects.Add(newObj);
 	

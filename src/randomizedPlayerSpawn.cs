@@ -6,7 +6,7 @@ public class randomizedPlayerSpawn : MonoBehaviour {
 	//random character spawn for the main menu
 	//use main menu selection for the intended way to play
 	void Start () {
-		int randomNum = Mathf.FloorToInt(Random.Range(0f,3f));
+		int randomNum = Random.Range(0,randomChar.Length);
 		
 		Instantiate(randomChar[randomNum]);
 		// The spawner removes itself after one spawn.
