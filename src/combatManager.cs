@@ -174,7 +174,7 @@ public class combatManager : MonoBehaviour
 				}
 				// Check if we have to drop some loot
 				if (item.randomLootDrop.Length > 0) {
-					GameObject lootGameObject = item.randomLootDrop[Mathf.FloorToInt(UnityEngine.Random.Range(0f, (float)item.randomLootDrop.Length))];
+					GameObject lootGameObject = item.randomLootDrop[UnityEngine.Random.Range(0, item.randomLootDrop.Length)];
 					// A null entry in randomLootDrop means that roll drops nothing.
 					if (lootGameObject != null) {
 						StartCoroutine(UISettings.UIScript.showPanel(UISettings.UIScript.lootUI, 4f));
