@@ -437,11 +437,11 @@ public class AI : MonoBehaviour {
                         {
                             // Mathf.Repeat wraps negatives forward, so Q on item 0 selects the
                             // last item.
-                            inventoryID = (int)(Mathf.Repeat((float)(inventoryID - 1), combatInventory.Count));
+                            inventoryID = (int)Mathf.Repeat(inventoryID - 1, combatInventory.Count);
                         }
                         if (Input.GetKeyDown(KeyCode.E))
                         {
-                            inventoryID = (int)(Mathf.Repeat((float)(inventoryID + 1), combatInventory.Count));
+                            inventoryID = (int)Mathf.Repeat(inventoryID + 1, combatInventory.Count);
                         }
                     }
                     if (combatInventory.Count != 0)
@@ -488,11 +488,11 @@ public class AI : MonoBehaviour {
                 {
                     if (Input.GetKeyDown(KeyCode.Q))
                     {
-                        inventoryID = (int)(Mathf.Repeat((float)(inventoryID - 1), thisInventory.myInventory.Count));
+                        inventoryID = (int)Mathf.Repeat(inventoryID - 1, thisInventory.myInventory.Count);
                     }
                     if (Input.GetKeyDown(KeyCode.E))
                     {
-                        inventoryID = (int)(Mathf.Repeat((float)(inventoryID + 1), thisInventory.myInventory.Count));
+                        inventoryID = (int)Mathf.Repeat(inventoryID + 1, thisInventory.myInventory.Count);
                     }
                 }
                 if (thisInventory.myInventory.Count != 0)
@@ -664,7 +664,7 @@ public class AI : MonoBehaviour {
                 } else {
                     // The int overload of Random.Range excludes its upper bound, so this picks
                     // only 1 (melee) or 2 (spell).
-                    settings.attackType = (int)(UnityEngine.Random.Range(1, 3));
+                    settings.attackType = UnityEngine.Random.Range(1, 3);
                 }
             }
             //MOVEMENT
@@ -702,7 +702,7 @@ public class AI : MonoBehaviour {
                 } else {
                     //Perform spell attack
                         
-                        settings.selectedSpell = UnityEngine.Random.Range(1f, (float)settings.combatFX.Length) + 1;
+                        settings.selectedSpell = UnityEngine.Random.Range(1f, settings.combatFX.Length) + 1;
                         StartCoroutine(doAttack(Mathf.FloorToInt(settings.selectedSpell), settings.spellDelay, "Spell"));
                         settings.attackType = -1;
                 }

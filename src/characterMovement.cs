@@ -77,7 +77,7 @@ public class characterMovement : MonoBehaviour
 			// This is to set the Evaluation point of the animation curve to move across the map, so we can get an accurate number for what depth to set the boid to
 			float index = ((generateTerrain.terrainScript.depthCurves.animCurvesDepth[i].length-1) / depth) * (pos);
 			float val = generateTerrain.terrainScript.depthCurves.animCurvesDepth[i].Evaluate(index);
-			DepthCurve.AddKey(new Keyframe((float)i, val));
+			DepthCurve.AddKey(new Keyframe(i, val));
 		}
 	}
 	

@@ -103,7 +103,7 @@ public class generateTerrain : MonoBehaviour {
 			// between keys.
 			for (int j = 0; j <= levelCurvesWidth; j++) {
 				float newRndHeight = Random.Range(minLevelHeight, maxLevelHeight);
-				animIndivCurves.AddKey(new Keyframe((float)j, newRndHeight, 0f, 0f));
+				animIndivCurves.AddKey(new Keyframe(j, newRndHeight, 0f, 0f));
 			}
 			
 			levelGenStr = "Generating Depth Curves: " + i.ToString() + "/" + levelCurvesDepth.ToString();
@@ -120,9 +120,9 @@ public class generateTerrain : MonoBehaviour {
 			for (int j = 0; j < levelCurvesDepth; j++) {
 				// Column i samples at i/levelWidth*levelCurvesWidth. For example, 32/64*8 = 4, so
 				// the value stays below the last key.
-				float locOnCurve = (float) depthInitCurve[j].Evaluate(i/levelWidth * (float)levelCurvesWidth);
+				float locOnCurve = depthInitCurve[j].Evaluate(i/levelWidth * levelCurvesWidth);
 								
-				curveIndivCurve.AddKey(new Keyframe((float)j, locOnCurve, 0f, 0f));
+				curveIndivCurve.AddKey(new Keyframe(j, locOnCurve, 0f, 0f));
 			}
 			
 			levelGenStr = "Generating Width Curves: " + i.ToString() + "/" + ((int)levelWidth).ToString();
@@ -155,12 +155,12 @@ public class generateTerrain : MonoBehaviour {
 			for (float j = 0; j < levelDepth; j++) {
 				// Maps z 0..levelDepth onto the key range 0..levelCurvesDepth-1. For example, z 32
 				// of 64 with 10 curves gives 4.5.
-				float newPosY = (float) tempCurves[0].Evaluate(j/levelDepth *(levelCurvesDepth-1f));
+				float newPosY = tempCurves[0].Evaluate(j/levelDepth *(levelCurvesDepth-1f));
 						
 				// Normalizes height to 0..1 and then inverts it, so high ground picks low prefab
 				// indices. With min -5, max 5 and 4 prefabs, height 0 gives 0.5, then 2, so prefab
 				// 2. Height -5 gives 4, which is clamped to 3.
-				float prefabLoc = (float)(newPosY + Mathf.Abs(minLevelHeight))/terrainHeight;
+				float prefabLoc = (newPosY + Mathf.Abs(minLevelHeight))/terrainHeight;
 				prefabLoc = Mathf.Clamp((1f-prefabLoc)*heightPrefabSpawn.Count, 0.1f, heightPrefabSpawn.Count - 1f);
 				
 				// On border cells, a block that would use the last prefab is moved one index down.
@@ -172,7 +172,7 @@ public class generateTerrain : MonoBehaviour {
 					}
 				}
 							
-				GameObject Obj = (GameObject) Instantiate(heightPrefabSpawn[Mathf.FloorToInt(prefabLoc)], new Vector3((float)i, newPosY, j), Quaternion.Euler(-90, (Mathf.Floor(Random.Range(0f, 4f)) * 90), 0));
+				GameObject Obj = (GameObject) Instantiate(heightPrefabSpawn[Mathf.FloorToInt(prefabLoc)], new Vector3(i, newPosY, j), Quaternion.Euler(-90, (Mathf.Floor(Random.Range(0f, 4f)) * 90), 0));
 				// The whole chunk is rendered with the material of the last block added to it.
 				lastMat = Obj.renderer.sharedMaterial;
 				mfs.Add(Obj.GetComponent<MeshFilter>());

@@ -36,7 +36,7 @@ public class nameRotateUpdate : MonoBehaviour
 		string[] lines = txtString.Split("\n"[0]);
 		// The upper bound is Length-1, floored, so the last line, such as the empty one after a
 		// final newline, is only chosen on an exact maximum roll.
-		return lines[Mathf.FloorToInt(UnityEngine.Random.Range(0f, (float)(lines.Length-1)))];
+		return lines[Mathf.FloorToInt(UnityEngine.Random.Range(0f, lines.Length-1))];
 	}
 
 	void checkCombatName() {
