@@ -64,9 +64,7 @@ public class UISettings : MonoBehaviour {
 	/// then obj itself.
 	/// </summary>
 	public static void SetActiveRecursively(GameObject obj, bool isTrue) {
-		Transform[] foundGameObjects = obj.GetComponentsInChildren<Transform>(true);
-		
-		foreach(Transform item in foundGameObjects) {
+		foreach(Transform item in obj.GetComponentsInChildren<Transform>(true)) {
             item.gameObject.SetActive(isTrue);
         }
         obj.SetActive(isTrue);

@@ -196,18 +196,15 @@ public class combatManager : MonoBehaviour
 					// impulse of 6 along the opposite direction.
 					Vector3 dir = (deathRagdoll.transform.forward - playerAI.gameObject.transform.forward).normalized;
 					dir.y = -dir.y;
-					Rigidbody[] allChildren = deathRagdoll.GetComponentsInChildren<Rigidbody>();
-					foreach (Rigidbody item2 in allChildren) {
-						item2.AddForce(-dir * 6f, ForceMode.Impulse);
+					foreach (Rigidbody body in deathRagdoll.GetComponentsInChildren<Rigidbody>()) {
+						body.AddForce(-dir * 6f, ForceMode.Impulse);
 					}
 				}
 				if (item.isPlayer) {
 					playerAI = null;
 				}
-				// Cache the gameobject before remove it from lists
-				GameObject cacheItem = item.gameObject;
 				RemoveFromAIList(item);
-				Destroy(cacheItem);
+				Destroy(item.gameObject);
 				return;
 			}
 		}
@@ -216,11 +213,9 @@ public class combatManager : MonoBehaviour
 	void checkAITurn() {
 		// Check we have an AI loaded
 		if (!currentAI) { return; }
-		UILabel labelSet = UISettings.UIScript.timerLabel;
 		// This is the time left in the turn. With combatTimer 5 and 1.26 seconds elapsed it shows
 		// 3.7; "#.#" drops the leading zero, so 0.4 shows as .4.
-		float roundedFloat = currentAI.combatTimer - Mathf.Abs(currentAI.startCombatTimer - Time.timeSinceLevelLoad);
-		labelSet.text = roundedFloat.ToString("#.#");
+		UISettings.UIScript.timerLabel.text = (currentAI.combatTimer - Mathf.Abs(currentAI.startCombatTimer - Time.timeSinceLevelLoad)).ToString("#.#");
 		if (Mathf.Abs(currentAI.startCombatTimer - Time.timeSinceLevelLoad) > currentAI.combatTimer) {
 			currentAI.combatTurn = false;
 			// The net effect is to advance one place and wrap, because the inner ++ is overwritten

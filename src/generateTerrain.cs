@@ -368,7 +368,7 @@ public class generateTerrain : MonoBehaviour {
 		
 		newMeshGo.AddComponent<MeshRenderer>();
 		MeshFilter mf = newMeshGo.AddComponent<MeshFilter>();
-		MeshCollider mc = new MeshCollider();
+		MeshCollider mc = null;
 		if (physics) {
 			mc = newMeshGo.AddComponent<MeshCollider>();
 		}

@@ -32,8 +32,7 @@ public class nameRotateUpdate : MonoBehaviour
 	}
 
 	string getTextFileName(TextAsset txt) {
-		string txtString = txt.text;
-		string[] lines = txtString.Split("\n"[0]);
+		string[] lines = txt.text.Split("\n"[0]);
 		// The upper bound is Length-1, floored, so the last line, such as the empty one after a
 		// final newline, is only chosen on an exact maximum roll.
 		return lines[Mathf.FloorToInt(UnityEngine.Random.Range(0f, lines.Length-1))];
