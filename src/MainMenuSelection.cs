@@ -5,7 +5,7 @@ public class MainMenuSelection : MonoBehaviour {
 	public GameObject[] characterList;
 	public string[] characterNames;
 	public GameObject characterLabel;
-	UILabel labelGO;
+	UILabel label;
 		
 	public int currentSelection = 0;
 	bool hasSelected = false;
@@ -30,7 +30,7 @@ public class MainMenuSelection : MonoBehaviour {
 	}
 	
 	void Start () {
-		labelGO = characterLabel.GetComponent<UILabel>();
+		label = characterLabel.GetComponent<UILabel>();
 		
 		UIEventListener.Get(buttonRight).onClick += setButtonRight;
 		UIEventListener.Get(buttonLeft).onClick += setButtonLeft;
@@ -77,6 +77,6 @@ public class MainMenuSelection : MonoBehaviour {
 		
 		// Wraps modulo 4, so -1 becomes 3. It expects four characters and four names.
 		currentSelection = (int)Mathf.Repeat(currentSelection + addSelect, 4);
-		labelGO.text = characterNames[currentSelection];
+		label.text = characterNames[currentSelection];
 	}
 }

@@ -63,10 +63,10 @@ public class UISettings : MonoBehaviour {
 	/// The true argument includes inactive descendants, so everything under obj is switched, and
 	/// then obj itself.
 	/// </summary>
-	public static void SetActiveRecursively(GameObject obj, bool isTrue) {
+	public static void SetActiveRecursively(GameObject obj, bool active) {
 		foreach(Transform item in obj.GetComponentsInChildren<Transform>(true)) {
-            item.gameObject.SetActive(isTrue);
+            item.gameObject.SetActive(active);
         }
-        obj.SetActive(isTrue);
+        obj.SetActive(active);
 	}
 }
