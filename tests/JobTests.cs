@@ -14,7 +14,7 @@ public class JobTests
     static Transform OrbitTarget => Camera.main.GetComponent<MouseOrbit>().target;
 
     [Fact]
-    public void J01_BrowseCharacters()
+    public void BrowseCharacters()
     {
         Assert.Contains("CharacterLabel: Knight", Start());
         Assert.Contains("CharacterLabel: Mage", Do("press A"));
@@ -26,7 +26,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J02_StartNewGame()
+    public void StartNewGame()
     {
         Start();
         PlayerPrefs.SetInt("Cave_generated", 1);
@@ -44,7 +44,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J03_GenerateTerrain()
+    public void GenerateTerrain()
     {
         Start();
         Do("press Space");
@@ -80,7 +80,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J04_PlaceRandomObjects()
+    public void PlaceRandomObjects()
     {
         NewGame();
         int placers = Engine.All<randomObjectBlockPlacement>().Count();
@@ -91,7 +91,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J05_KeepCharactersOnTheGround()
+    public void KeepCharactersOnTheGround()
     {
         NewGame();
         Do("axis Horizontal 1", "wait 0.9", "axis Horizontal 0", "wait 0.1");
@@ -109,7 +109,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J06_WalkThePlayer()
+    public void WalkThePlayer()
     {
         NewGame();
         Vector3 start = Player.transform.position;
@@ -136,7 +136,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J07_OrbitTheCamera()
+    public void OrbitTheCamera()
     {
         NewGame();
         Do("axis Mouse X 1", "wait 0.6", "axis Mouse X 0");
@@ -153,7 +153,7 @@ public class JobTests
     static string MarkerAbove(AI ai) => ai.gameObject.GetComponentsInChildren<alertStatusUpdate>().Select(m => m.GetComponent<TextMesh>().text).FirstOrDefault();
 
     [Fact]
-    public void J08_EnemyBehaviour()
+    public void EnemyBehaviour()
     {
         NewGame(seed: Fighting);
         AI enemy = null;
@@ -173,7 +173,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J09_TurnBasedCombat()
+    public void TurnBasedCombat()
     {
         NewGame(hero: 1, seed: Fighting);
         Until(() => Label("TimerLabel") != null);
@@ -210,7 +210,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J10_AnEnemyDies()
+    public void AnEnemyDies()
     {
         NewGame(hero: 1, seed: Fighting);
         AI dead = Strike("mouse 1", 3f);
@@ -230,7 +230,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J11_ThePlayerDies()
+    public void ThePlayerDies()
     {
         // Without the menu clearing the level flag, the new game hangs; the task shows it as a failure.
         Task game = Task.Run(() =>
@@ -251,7 +251,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J12_UseTheInventory()
+    public void UseTheInventory()
     {
         NewGame();
         Assert.Contains("InventoryLabel: 1. Potion (2x)", Do("press Tab", "wait 0.1"));
@@ -268,7 +268,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J13_ReadTheStats()
+    public void ReadTheStats()
     {
         NewGame();
         Assert.Contains("StatsLabel: Str: 4 Mag: 1 Def: 3 Health: 25/25 Level: 1", Do("press O"));
@@ -276,7 +276,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J14_ReadADialog()
+    public void ReadADialog()
     {
         NewGame();
         Do("wait 1", "axis Vertical 1");
@@ -292,7 +292,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J15_FireAnEventTrigger()
+    public void FireAnEventTrigger()
     {
         NewGame();
         // Space inside the travel trigger spawns its event, one at a time: the level loads again.
@@ -310,7 +310,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J16_DayAndNight()
+    public void DayAndNight()
     {
         Start();
         dayNightCycle cycle = dayNightCycle.dayNightScript;
@@ -331,7 +331,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J17_Music()
+    public void Music()
     {
         Start(7);
         MusicManager manager = MusicManager.audioManager.GetComponent<MusicManager>();
@@ -351,7 +351,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J18_NameLabels()
+    public void NameLabels()
     {
         NewGame(seed: Fighting);
         string[] firstNames = File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "firstNames.txt"));
@@ -370,7 +370,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J19_GraphicsQuality()
+    public void GraphicsQuality()
     {
         NewGame(args: new[] { "--quality", "0" });
         GameObject torch = GameObject.Find("Torch");
@@ -384,7 +384,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J20_QuickStartWithARandomCharacter()
+    public void QuickStartWithARandomCharacter()
     {
         Start(Peaceful, "--scene", "Forest");
         Until(() => Player && Player.charMove.hasNewLocation);
